@@ -81,6 +81,7 @@ namespace TeighaTextExport
                 // Runs whether extraction succeeded or threw, so every Teigha object allocated
                 // since the transaction started is released even on an early return.
                 memMgr.StopTransaction(mt);
+                TD_Db.odUninitialize();
             }
         }
 

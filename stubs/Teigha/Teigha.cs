@@ -31,6 +31,7 @@ namespace Teigha.TD
     public static class TD_Db
     {
         public static void odInitialize(ExSystemServices services) { }
+        public static void odUninitialize() { }
     }
 
     public class ExHostAppServices
