@@ -87,13 +87,13 @@ namespace TeighaTextExport
 
         static void ExtractBlockTable(OdDbBlockTable block_table, StreamWriter writer)
         {
-            OdDbBlockTableIterator block_table_idr = (OdDbBlockTableIterator)block_table.newIterator();
-            if (block_table_idr == null) return;
+            OdDbBlockTableIterator block_table_iterator = (OdDbBlockTableIterator)block_table.newIterator();
+            if (block_table_iterator == null) return;
 
-            block_table_idr.start();
-            for (; !block_table_idr.done(); block_table_idr.step())
+            block_table_iterator.start();
+            for (; !block_table_iterator.done(); block_table_iterator.step())
             {
-                OdDbObjectId obId = block_table_idr.getRecordId();
+                OdDbObjectId obId = block_table_iterator.getRecordId();
                 if (obId == null) continue;
 
                 OdDbBlockTableRecord block_rec = (OdDbBlockTableRecord)obId.openObject(OpenMode.kForRead);
