@@ -117,18 +117,13 @@ namespace TeighaTextExport
                 OdDbEntity ent = obj_iterator.entity(OpenMode.kForRead);
                 if (ent == null) continue;
 
-                OdDbText dbtext = null;
-                OdDbMText dbmtext = null;
-
                 // Only these two text types are written; every other entity is skipped.
-                if (ent is OdDbText)
+                if (ent is OdDbText dbtext)
                 {
-                    dbtext = ent as OdDbText;
                     writer.WriteLine(dbtext.textString());
                 }
-                else if (ent is OdDbMText)
+                else if (ent is OdDbMText dbmtext)
                 {
-                    dbmtext = ent as OdDbMText;
                     // Contents are the raw MText string, so inline formatting codes stay in the
                     // output.
                     writer.WriteLine(dbmtext.contents());
